@@ -2,7 +2,6 @@ using Burkus.Mvvm.Maui;
 using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
 using MasterLink.ApplicationResources;
-using MasterLink.Handlers;
 using MasterLink.ViewModels;
 using MasterLink.Views.Flyouts;
 
@@ -21,6 +20,7 @@ namespace MasterLink
                 var ex = args.Exception;
             };
 
+#if WINDOWS
             // Applies to every Picker in the app; the mapper is static, so it must be added before
             // any Picker handler is created.
             Microsoft.Maui.Handlers.PickerHandler.Mapper.AppendToMapping("Picker",
@@ -34,6 +34,7 @@ namespace MasterLink
 
                     platformPicker.BorderThickness = new Microsoft.UI.Xaml.Thickness(0);
                 });
+#endif
         }
 
         protected override Window CreateWindow(IActivationState? activationState)
@@ -80,6 +81,7 @@ namespace MasterLink
                 _lastFirstChanceException = args.Exception;
             };
 
+#if WINDOWS
             // Handler Xaml exceptions
             Microsoft.UI.Xaml.Application.Current.UnhandledException += (sender, args) =>
             {
@@ -94,6 +96,7 @@ namespace MasterLink
 
                 UnhandledException?.Invoke(sender, new UnhandledExceptionEventArgs(ex!, true));
             };
+#endif
         }
     }
 }

@@ -3,7 +3,6 @@ using CommunityToolkit.Maui;
 using InputKit.Handlers;
 using LocalizationResourceManager.Maui;
 using MasterLink.ApplicationResources;
-using MasterLink.Handlers;
 using MasterLink.Interfaces;
 using MasterLink.Managers;
 using MasterLink.Platforms.Services;
@@ -20,7 +19,9 @@ using Microsoft.Maui.LifecycleEvents;
 using RGPopup.Maui.Extensions;
 using System.Globalization;
 using System.Net.NetworkInformation;
+#if WINDOWS
 using Windows.Storage;
+#endif
 using Window = Microsoft.Maui.Controls.Window;
 
 namespace MasterLink;
@@ -72,6 +73,7 @@ public static class MauiProgram
 
         // A static InputKit call that changes handler mappings before Build creates any controls.
         FormHandler.RemoveBorders();
+#if WINDOWS
         builder.ConfigureLifecycleEvents(events =>
         {
             events.AddWindows(windowsLifecycleBuilder =>
@@ -95,6 +97,7 @@ public static class MauiProgram
                 });
             });
         });
+#endif
 
         // Only the windowsdesktop key is used on this platform; Analytics and Crashes are started
         // here, before Build.

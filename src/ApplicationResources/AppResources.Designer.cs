@@ -473,6 +473,15 @@ namespace MasterLink.ApplicationResources {
         }
         
         /// <summary>
+        ///   Looks up a localized string similar to Name.
+        /// </summary>
+        public static string Name {
+            get {
+                return ResourceManager.GetString("Name", resourceCulture);
+            }
+        }
+        
+        /// <summary>
         ///   Looks up a localized string similar to There is no any data to be exported.
         /// </summary>
         public static string NoAnyDataPDF {

@@ -7,5 +7,8 @@ public enum DataState
 {
     Idle = 1,
     Loading,
-    Empty
+    Empty,
+    Undefined,
+    Loaded = Idle,
+    NoData = Empty
 }

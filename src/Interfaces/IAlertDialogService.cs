@@ -41,6 +41,6 @@ namespace MasterLink.Interfaces
         /// <param name="buttonText">Right button text</param>
         /// <param name="checkedNames">Names of existing nodes</param>
         /// <returns></returns>
-        Task<string> ShowInputPopup(string title, string failedValidationText, string failedValidationSameText, string buttonText, string checkedNames);
+        Task<string> ShowInputPopup(string title, string failedValidationText, string failedValidationSameText, string buttonText, string checkedNames = "");
     }
 }

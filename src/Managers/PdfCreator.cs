@@ -25,22 +25,22 @@ public class PdfCreator : IPDFCreator
     private static IText.Font helvetica = new IText.Font();
 
     private static IText.Font helvetica14 = new IText.Font(
-        IText.Font.FontFamily.HELVETICA,
+        IText.Font.HELVETICA,
         14);
 
     private static IText.Font helveticaWhite = new IText.Font(
-        IText.Font.FontFamily.HELVETICA,
+        IText.Font.HELVETICA,
         11,
         IText.Font.BOLD,
         new IText.BaseColor(255, 255, 255));
 
     private static IText.Font helveticaBold = new IText.Font(
-        IText.Font.FontFamily.HELVETICA,
+        IText.Font.HELVETICA,
         11,
         IText.Font.BOLD);
 
     private static IText.Font helveticaBigBold = new IText.Font(
-        IText.Font.FontFamily.HELVETICA,
+        IText.Font.HELVETICA,
         18,
         IText.Font.BOLD);
 
@@ -92,11 +92,11 @@ public class PdfCreator : IPDFCreator
                     // Title and Logo Table
 
                     iTextSharp.text.pdf.PdfPCell Cell0 = new iTextSharp.text.pdf.PdfPCell(new iTextSharp.text.Phrase(PDFResources.Title, helveticaBigBold));
-                    Cell0.BackgroundColor = IText.BaseColor.WHITE;
+                    Cell0.BackgroundColor = IText.BaseColor.White;
                     Cell0.Colspan = 3;
                     Cell0.HorizontalAlignment = 0;
                     Cell0.UseVariableBorders = true;
-                    Cell0.BorderColor = IText.BaseColor.WHITE;
+                    Cell0.BorderColor = IText.BaseColor.White;
                     mainTable.AddCell(Cell0);
 
                     // Create resource byte array
@@ -114,10 +114,10 @@ public class PdfCreator : IPDFCreator
                         image.ScaleToFit(200f, 180f);
                         image.Alignment = IText.Image.ALIGN_CENTER;
                         iTextSharp.text.pdf.PdfPCell Cel1 = new iTextSharp.text.pdf.PdfPCell(image);
-                        Cel1.BackgroundColor = IText.BaseColor.WHITE;
+                        Cel1.BackgroundColor = IText.BaseColor.White;
                         Cel1.Colspan = 2;
                         Cel1.UseVariableBorders = true;
-                        Cel1.BorderColor = IText.BaseColor.WHITE;
+                        Cel1.BorderColor = IText.BaseColor.White;
                         Cel1.HorizontalAlignment = 2;
                         mainTable.AddCell(Cel1);
                     }

@@ -4,7 +4,6 @@ using System;
 
 namespace MasterLink.Popups;
 
-[XamlFilePath("Popups\\OkPopup.xaml")]
 public partial class OkPopup
 {
     public static readonly BindableProperty RightButtonTextProperty =

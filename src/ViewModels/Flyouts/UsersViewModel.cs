@@ -59,7 +59,7 @@ namespace MasterLink.ViewModels.Flyouts
             settingsService.UserName = user.ContactPerson;
             settingsService.UserId = user.UserId;
             UserName = settingsService.UserName;
-            await ShowMessageAsync(AppResources.UserSelected);
+            await ShowMessageAsync(string.Format(AppResources.UserSelected, user.ContactPerson));
         }
 
         [RelayCommandAttribute]

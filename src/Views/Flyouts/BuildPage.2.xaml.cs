@@ -15,6 +15,7 @@ public partial class BuildPage : BaseContentPage
 	public BuildPage(BuildViewModel viewModel) : base(viewModel)
 	{
 		InitializeComponent();
+		FillItemTemplates(CreateNodeTemplate(), new DataTemplate(LoadDataTemplate));
 	}
 
     /// <summary>

@@ -18,6 +18,7 @@ public partial class MeasurementsPage : BaseContentPage
 
 		Title = AppResources.Measurements;
 		SearchBarFilter = AppResources.Name;
+		FillItemTemplates(CreateNodeItemTemplate(), new DataTemplate(CreateNodeView));
 	}
 
 	private DataTemplate CreateNodeItemTemplate()

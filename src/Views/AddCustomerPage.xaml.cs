@@ -1,0 +1,9 @@
+namespace MasterLink.Views;
+
+public partial class AddCustomerPage : BaseContentPage
+{
+    public AddCustomerPage()
+    {
+        InitializeComponent();
+    }
+}

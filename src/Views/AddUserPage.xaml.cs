@@ -1,0 +1,9 @@
+namespace MasterLink.Views;
+
+public partial class AddUserPage : BaseContentPage
+{
+    public AddUserPage()
+    {
+        InitializeComponent();
+    }
+}

@@ -1,0 +1,9 @@
+namespace MasterLink.Views.Flyouts;
+
+public partial class CustomersPage : BaseContentPage
+{
+    public CustomersPage()
+    {
+        InitializeComponent();
+    }
+}

@@ -1,0 +1,9 @@
+namespace MasterLink.Views.Flyouts;
+
+public partial class DevicesPage : BaseContentPage
+{
+    public DevicesPage()
+    {
+        InitializeComponent();
+    }
+}

@@ -1,0 +1,9 @@
+namespace MasterLink.Views.Flyouts;
+
+public partial class LoggerDataPage : BaseContentPage
+{
+    public LoggerDataPage()
+    {
+        InitializeComponent();
+    }
+}

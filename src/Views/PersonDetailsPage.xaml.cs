@@ -1,0 +1,9 @@
+namespace MasterLink.Views;
+
+public partial class PersonDetailsPage : BaseContentPage
+{
+    public PersonDetailsPage()
+    {
+        InitializeComponent();
+    }
+}
