@@ -11,6 +11,7 @@ using MasterLink.Entities.Responses;
 using MasterLink.Enums;
 using MasterLink.Helpers;
 using MasterLink.Interfaces;
+using MasterLink.Managers;
 using Microsoft.AppCenter.Crashes;
 using Newtonsoft.Json;
 
@@ -474,6 +475,12 @@ public partial class MeasurementsViewModel : BaseViewModel
         // stored node.
         var result = _pdfCreator.CreatePdfReport(selectedItems.HasAny() ? items : nodes, user, customer, Comment,
             _deviceManager.Version);
+        // The report gets PdfReportHelper's footer, with the version, in a second pass.
+        using (var footed = new MemoryStream())
+        {
+            PdfReportHelper.AddFooterToDocument(result, footed, _deviceManager.Version?.ToString());
+            result = footed.ToArray();
+        }
 
         var documentPath = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData),
             AppResources.PdfDocument);
