@@ -1,0 +1,65 @@
+using MasterLink.ApplicationResources;
+using MasterLink.Enums;
+using MasterLink.Interfaces;
+using MasterLink.ViewModels.Flyouts;
+using MasterLink.Views.Flyouts;
+
+namespace MasterLink.Tests;
+
+public class DevicesTests
+{
+    [Fact]
+    public async Task A_scan_lists_the_instrument_pairing_reads_it_and_the_next_start_pairs_again()
+    {
+        var app = TestApp.Start(device: TestApp.Instrument());
+        var devices = (DevicesViewModel)app.Detail.BindingContext;
+        await Task.Delay(1100);
+
+        await app.Ui(() => devices.ScanCommand.ExecuteAsync(null));
+        await TestApp.WaitFor(() => devices.Devices?.Count == 1 && !devices.IsScanActivated);
+        var instrument = devices.Devices[0];
+        await app.Ui(() => devices.PairDeviceCommand.ExecuteAsync(instrument));
+
+        Assert.True(instrument.IsConnected);
+        Assert.StartsWith("Braranix", devices.DeviceName);
+        Assert.Equal(new Version(3, 6), app.Host.Services.GetRequiredService<IDeviceManager>().Version);
+        var customers = await app.Choose<CustomersViewModel>(typeof(CustomersPage));
+        Assert.Equal(instrument.Name, customers.DeviceName);
+
+        var again = TestApp.Start(app.DataFolder, Environment.GetEnvironmentVariable("MASTERLINK_DEVICE"));
+        await TestApp.WaitFor(() => again.Host.Services.GetRequiredService<IDeviceManager>().IsDeviceConnected());
+        await TestApp.WaitFor(() => ((DevicesViewModel)again.Detail.BindingContext).DeviceName == instrument.Name);
+    }
+
+    [Fact]
+    public async Task With_the_radio_off_a_scan_says_so()
+    {
+        var app = TestApp.Start();
+        var devices = (DevicesViewModel)app.Detail.BindingContext;
+
+        await app.Ui(() => devices.ScanCommand.ExecuteAsync(null));
+
+        await TestApp.WaitFor(() => devices.ToastMessage == AppResources.BluetoothIsOff && !devices.IsScanActivated);
+        Assert.Equal(DataState.Empty, devices.DataState);
+    }
+
+    [Fact]
+    public async Task Pairing_again_is_refused_and_a_lost_connection_clears_the_device()
+    {
+        var folder = TestApp.Instrument();
+        var app = TestApp.Start(device: folder);
+        var devices = (DevicesViewModel)app.Detail.BindingContext;
+        await Task.Delay(1100);
+        await app.Ui(() => devices.ScanCommand.ExecuteAsync(null));
+        await TestApp.WaitFor(() => devices.Devices?.Count == 1 && !devices.IsScanActivated);
+        await app.Ui(() => devices.PairDeviceCommand.ExecuteAsync(devices.Devices[0]));
+
+        await app.Ui(() => devices.PairDeviceCommand.ExecuteAsync(devices.Devices[0]));
+        Assert.Equal(AppResources.AlreadyConnected, devices.ToastMessage);
+
+        Directory.Delete(folder, true);
+        await TestApp.WaitFor(() => devices.Devices.Count == 0);
+        Assert.Equal(AppResources.NoDevicePaired, devices.DeviceName);
+        Assert.Equal(DataState.Empty, devices.DataState);
+    }
+}
