@@ -8,6 +8,19 @@ namespace MasterLink.Tests;
 
 public class DevicesTests
 {
+    /// <summary>
+    /// Scans from the Devices page and pairs with the instrument found.
+    /// </summary>
+    internal static async Task Pair(TestApp app)
+    {
+        var devices = (DevicesViewModel)app.Detail.BindingContext;
+        await Task.Delay(1100);
+        await app.Ui(() => devices.ScanCommand.ExecuteAsync(null));
+        await TestApp.WaitFor(() => devices.Devices?.Count == 1 && !devices.IsScanActivated);
+        await app.Ui(() => devices.PairDeviceCommand.ExecuteAsync(devices.Devices[0]));
+        Assert.True(devices.Devices[0].IsConnected);
+    }
+
     [Fact]
     public async Task A_scan_lists_the_instrument_pairing_reads_it_and_the_next_start_pairs_again()
     {
@@ -49,10 +62,7 @@ public class DevicesTests
         var folder = TestApp.Instrument();
         var app = TestApp.Start(device: folder);
         var devices = (DevicesViewModel)app.Detail.BindingContext;
-        await Task.Delay(1100);
-        await app.Ui(() => devices.ScanCommand.ExecuteAsync(null));
-        await TestApp.WaitFor(() => devices.Devices?.Count == 1 && !devices.IsScanActivated);
-        await app.Ui(() => devices.PairDeviceCommand.ExecuteAsync(devices.Devices[0]));
+        await Pair(app);
 
         await app.Ui(() => devices.PairDeviceCommand.ExecuteAsync(devices.Devices[0]));
         Assert.Equal(AppResources.AlreadyConnected, devices.ToastMessage);

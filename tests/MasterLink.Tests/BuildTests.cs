@@ -1,0 +1,120 @@
+using MasterLink.ApplicationResources;
+using MasterLink.Controls.Items;
+using MasterLink.Entities.Models;
+using MasterLink.Interfaces;
+using MasterLink.ViewModels.Flyouts;
+using MasterLink.Views.Flyouts;
+using RGPopup.Maui.Services;
+
+namespace MasterLink.Tests;
+
+public class BuildTests
+{
+    /// <summary>
+    /// Taps the row the page builds for the node, as a user taps it in the tree.
+    /// </summary>
+    internal static Task Tap(TestApp app, RootNodeListItem node) => app.Ui(() =>
+    {
+        var selector = (DataTemplateSelector)app.Detail.Resources["ItemTemplateSelector"];
+        var row = (View)selector.SelectTemplate(node, null).CreateContent();
+        row.BindingContext = node;
+        var cell = row as NodeItem ?? row.GetVisualTreeDescendants().OfType<NodeItem>().Single();
+        cell.OpenDetailsCommand.Execute(node);
+        return true;
+    });
+
+    internal static RootNodeListItem Row(BuildViewModel build, string name) => build.RootNodeItemsList.Single(i => i.Name == name);
+
+    private static async Task Add(TestApp app, Func<Task> command, params string[] names)
+    {
+        var adding = command();
+        foreach (var name in names)
+        {
+            await app.Type(name);
+        }
+
+        await adding;
+    }
+
+    [Fact]
+    public async Task A_tree_built_on_the_page_is_sent_to_the_instrument_and_got_back()
+    {
+        var device = TestApp.Instrument(("/Old/left_", "left over"));
+        var app = TestApp.Start(device: device);
+        await DevicesTests.Pair(app);
+        var build = await app.Choose<BuildViewModel>(typeof(BuildPage));
+
+        await Tap(app, Row(build, AppResources.Root));
+        await Add(app, () => app.Ui(() => build.AddFolderCommand.ExecuteAsync(null)), "Plant");
+        await Tap(app, Row(build, "Plant"));
+        Assert.Equal("/Plant", build.CurrentPath);
+        await Add(app, () => app.Ui(() => build.AddFileCommand.ExecuteAsync(null)), "valve");
+        await Add(app, () => app.Ui(() => build.AddFolderCommand.ExecuteAsync(null)), "Bad*Name", "Valve", "pump");
+        Assert.Equal(new[] { AppResources.TwoDots, "valve", "pump" }, build.RootNodeItemsList.Select(i => i.Name));
+        await Tap(app, Row(build, AppResources.TwoDots));
+        Assert.Equal("/", build.CurrentPath);
+
+        var sending = app.Ui(() => build.SendDataCommand.ExecuteAsync(null));
+        await app.Answer("RightButton");
+        await sending;
+        await TestApp.WaitFor(() => build.ToastMessage == AppResources.DataSentSuccessfully && !build.IsLoading);
+        var memory = Path.Combine(device, "memory");
+        Assert.Equal(new[] { "Plant", "Plant/pump", "Plant/valve_" },
+            Directory.EnumerateFileSystemEntries(memory, "*", SearchOption.AllDirectories).Select(e => Path.GetRelativePath(memory, e)).Order());
+        Assert.True(File.Exists(Path.Combine(memory, "Plant", "valve_")));
+
+        var clearing = app.Ui(() => build.ClearNodeCommand.ExecuteAsync(null));
+        await app.Answer("RightButton");
+        await clearing;
+        var storage = app.Host.Services.GetRequiredService<IStorageManager>();
+        Assert.Empty(storage.GetAllNodeItems());
+        var getting = app.Ui(() => build.GetDataCommand.ExecuteAsync(null));
+        await app.Answer("RightButton");
+        await getting;
+        await TestApp.WaitFor(() => build.ToastMessage == AppResources.DataReceivedSuccessfully);
+        Assert.Equal(new[] { "/", "/Plant", "/Plant/pump", "/Plant/valve_" }, storage.GetAllNodeItems().Select(n => n.Path).Order());
+        await Tap(app, Row(build, AppResources.Root));
+        Assert.Equal(new[] { AppResources.TwoDots, "Plant" }, build.RootNodeItemsList.Select(i => i.Name));
+    }
+
+    [Fact]
+    public async Task A_tree_file_is_opened_pruned_and_shared_and_nothing_goes_to_an_absent_instrument()
+    {
+        var folder = Directory.CreateTempSubdirectory("masterlink-files-").FullName;
+        var tree = Path.Combine(folder, "tree.txt");
+        File.WriteAllText(tree, "/Plant\r\n/Plant/valve_\r\n/Plant/pump\r\n--End-- \r\n");
+        var app = TestApp.Start(pick: tree);
+        var build = await app.Choose<BuildViewModel>(typeof(BuildPage));
+
+        await app.Ui(() => build.ShareFileCommand.ExecuteAsync(null));
+        Assert.Equal(AppResources.NoAnyDataToShare, build.ToastMessage);
+        await app.Ui(() => build.SendDataCommand.ExecuteAsync(null));
+        Assert.Equal(AppResources.CanNotFindDevice, build.ToastMessage);
+
+        var opening = app.Ui(() => build.OpenFileCommand.ExecuteAsync(null));
+        await app.Answer("RightButton");
+        await opening;
+        await TestApp.WaitFor(() => build.ToastMessage == AppResources.FileLoadedSuccessfully);
+        await Tap(app, Row(build, AppResources.Root));
+        await Tap(app, Row(build, "Plant"));
+        Assert.Equal(new[] { AppResources.TwoDots, "valve", "pump" }, build.RootNodeItemsList.Select(i => i.Name));
+
+        var removing = app.Ui(() => build.RemoveNodeCommand.ExecuteAsync(Row(build, "valve")));
+        await app.Answer("RightButton");
+        await removing;
+        await TestApp.WaitFor(() => build.RootNodeItemsList.Count == 2);
+        Assert.Equal(new[] { "/", "/Plant", "/Plant/pump" },
+            app.Host.Services.GetRequiredService<IStorageManager>().GetAllNodeItems().Select(n => n.Path).Order());
+
+        await app.Ui(() => build.ShareFileCommand.ExecuteAsync(null));
+        Assert.Equal(File.ReadAllText(tree), File.ReadAllText(Path.Combine(app.DataFolder, "Shared", "tree.txt")));
+
+        var blank = Path.Combine(folder, "blank.txt");
+        File.WriteAllText(blank, " ");
+        Environment.SetEnvironmentVariable("MASTERLINK_PICK", blank);
+        opening = app.Ui(() => build.OpenFileCommand.ExecuteAsync(null));
+        await app.Answer("RightButton");
+        await opening;
+        await TestApp.WaitFor(() => build.ToastMessage == AppResources.FileDamaged);
+    }
+}
