@@ -161,11 +161,13 @@ public abstract partial class BaseViewModel : ObservableObject, INavigatedEvents
 
     /// <summary>
     /// This is not virtual, so every view model unsubscribes here, pairing with Subscribe in
-    /// ViewAppeared.
+    /// ViewAppeared. A page that is gone is no longer the active page, so the device events it
+    /// still receives are left to the page shown.
     /// </summary>
     public void ViewDisappearing()
     {
         Unsubscribe();
+        PageName = default;
     }
 
     public virtual void ViewDisappeared()
