@@ -75,6 +75,14 @@ public class BuildTests
         Assert.Equal(new[] { "/", "/Plant", "/Plant/pump", "/Plant/valve_" }, storage.GetAllNodeItems().Select(n => n.Path).Order());
         await Tap(app, Row(build, AppResources.Root));
         Assert.Equal(new[] { AppResources.TwoDots, "Plant" }, build.RootNodeItemsList.Select(i => i.Name));
+
+        await app.Ui(() => build.ShareFileCommand.ExecuteAsync(null));
+        Assert.Contains("/Plant/valve_\r\n", File.ReadAllText(Path.Combine(app.DataFolder, "Shared", AppResources.NodeItems)));
+        var formatting = app.Ui(() => build.ClearDataCommand.ExecuteAsync(null));
+        await app.Answer("RightButton");
+        await formatting;
+        await TestApp.WaitFor(() => build.ToastMessage == AppResources.DeviceFormatSuccessfully && !build.IsLoading);
+        Assert.Empty(Directory.EnumerateFileSystemEntries(memory));
     }
 
     [Fact]

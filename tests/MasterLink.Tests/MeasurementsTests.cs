@@ -1,5 +1,6 @@
 using System.Text;
 using InputKit.Shared.Controls;
+using MasterLink.Controls.Items;
 using MasterLink.ApplicationResources;
 using MasterLink.Entities.Models;
 using MasterLink.Interfaces;
@@ -51,6 +52,14 @@ public class MeasurementsTests
         var valve = measurements.RootNodeItemsList.Single(i => i.Name == "valve");
         Assert.Equal("Leak", valve.FunctionName);
         Assert.Contains("Result : 0.5 mbar", valve.FileDetails);
+        var row = await app.Ui(() =>
+        {
+            var view = (View)((DataTemplateSelector)app.Detail.Resources["ItemTemplateSelector"]).SelectTemplate(valve, null).CreateContent();
+            view.BindingContext = valve;
+            return view.GetVisualTreeDescendants().OfType<NodeItem>().Single();
+        });
+        Assert.True(row.IsFileNode);
+        Assert.Contains("Result : 0.5 mbar", row.FindByName<Label>("DetailsStackLayout").Text);
 
         var page = app.Detail;
         await app.Ui(() =>
