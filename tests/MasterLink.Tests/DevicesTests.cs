@@ -57,11 +57,12 @@ public class DevicesTests
     }
 
     [Fact]
-    public async Task Pairing_again_is_refused_and_a_lost_connection_clears_the_device()
+    public async Task Pairing_again_is_refused_and_a_lost_connection_clears_the_device_on_the_page_shown()
     {
         var folder = TestApp.Instrument();
         var app = TestApp.Start(device: folder);
-        var devices = (DevicesViewModel)app.Detail.BindingContext;
+        await app.Choose<CustomersViewModel>(typeof(CustomersPage));
+        var devices = await app.Choose<DevicesViewModel>(typeof(DevicesPage));
         await Pair(app);
 
         await app.Ui(() => devices.PairDeviceCommand.ExecuteAsync(devices.Devices[0]));

@@ -249,10 +249,11 @@ namespace MasterLink.ViewModels.Flyouts
             DeviceName = settingsService.DeviceName;
 
             // The entry is found by the stored DeviceID; if none matches, d is null and Remove
-            // leaves the list unchanged.
-            var d = Devices.FirstOrDefault(i => i.Id == settingsService.DeviceID);
+            // leaves the list unchanged. A page that never scanned has no list yet, and every
+            // devices page hears of the lost connection, so that is no reason to stop.
+            var d = Devices?.FirstOrDefault(i => i.Id == settingsService.DeviceID);
 
-            Devices.Remove(d);
+            Devices?.Remove(d);
 
             DataState = Devices.HasAny() ? DataState.Idle : DataState.Empty;
         }
