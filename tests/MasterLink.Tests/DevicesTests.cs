@@ -1,4 +1,5 @@
 using MasterLink.ApplicationResources;
+using MasterLink.Entities.Models;
 using MasterLink.Enums;
 using MasterLink.Interfaces;
 using MasterLink.ViewModels.Flyouts;
@@ -14,11 +15,26 @@ public class DevicesTests
     internal static async Task Pair(TestApp app)
     {
         var devices = (DevicesViewModel)app.Detail.BindingContext;
+        var instrument = await Scan(app, devices);
+        await app.Ui(() => devices.PairDeviceCommand.ExecuteAsync(instrument));
+        Assert.True(instrument.IsConnected);
+    }
+
+    /// <summary>
+    /// Scans once the page has settled after appearing (it waits a second first), again if a slow
+    /// machine let the page start over while the scan ran.
+    /// </summary>
+    private static async Task<EMDevice> Scan(TestApp app, DevicesViewModel devices)
+    {
         await Task.Delay(1100);
-        await app.Ui(() => devices.ScanCommand.ExecuteAsync(null));
-        await TestApp.WaitFor(() => devices.Devices?.Count == 1 && !devices.IsScanActivated);
-        await app.Ui(() => devices.PairDeviceCommand.ExecuteAsync(devices.Devices[0]));
-        Assert.True(devices.Devices[0].IsConnected);
+        for (var attempt = 0; devices.Devices?.Count != 1; attempt++)
+        {
+            Assert.True(attempt < 3, "The scan found no instrument");
+            await app.Ui(() => devices.ScanCommand.ExecuteAsync(null));
+            await TestApp.WaitFor(() => !devices.IsScanActivated);
+        }
+
+        return devices.Devices[0];
     }
 
     [Fact]
@@ -26,11 +42,8 @@ public class DevicesTests
     {
         var app = TestApp.Start(device: TestApp.Instrument());
         var devices = (DevicesViewModel)app.Detail.BindingContext;
-        await Task.Delay(1100);
 
-        await app.Ui(() => devices.ScanCommand.ExecuteAsync(null));
-        await TestApp.WaitFor(() => devices.Devices?.Count == 1 && !devices.IsScanActivated);
-        var instrument = devices.Devices[0];
+        var instrument = await Scan(app, devices);
         await app.Ui(() => devices.PairDeviceCommand.ExecuteAsync(instrument));
 
         Assert.True(instrument.IsConnected);

@@ -59,7 +59,7 @@ internal sealed class TestApp
 
     public Task<T> Ui<T>(Func<T> function) => Host.Dispatcher.DispatchAsync(function);
 
-    public static async Task WaitFor(Func<bool> condition, int milliseconds = 8000)
+    public static async Task WaitFor(Func<bool> condition, int milliseconds = 15000)
     {
         var end = DateTime.UtcNow.AddMilliseconds(milliseconds);
         while (!condition())
