@@ -49,7 +49,7 @@ public class BuildTests
         await Tap(app, Row(build, "Plant"));
         Assert.Equal("/Plant", build.CurrentPath);
         await Add(app, () => app.Ui(() => build.AddFileCommand.ExecuteAsync(null)), "valve");
-        await Add(app, () => app.Ui(() => build.AddFolderCommand.ExecuteAsync(null)), "Bad*Name", "Valve", "pump");
+        await Add(app, () => app.Ui(() => build.AddFolderCommand.ExecuteAsync(null)), "", "Bad*Name", "Valve", "pump");
         Assert.Equal(new[] { AppResources.TwoDots, "valve", "pump" }, build.RootNodeItemsList.Select(i => i.Name));
         await Tap(app, Row(build, AppResources.TwoDots));
         Assert.Equal("/", build.CurrentPath);
