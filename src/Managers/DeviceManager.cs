@@ -69,19 +69,21 @@ public class DeviceManager : IDeviceManager
     public BluetoothState BluetoothState { get; set; }
 
     /// <summary>
-    /// Handlers are attached on every call, so repeated scans add duplicate subscriptions.
-    /// Device-connection-lost events are forwarded as DeviceDisconnected.
+    /// Handlers are detached before they are attached, so repeated scans keep one subscription
+    /// each. Device-connection-lost events are forwarded as DeviceDisconnected.
     /// </summary>
     public async Task<Response<string>> ScanningForDevicesAsync(CancellationToken token)
     {
         // LowLatency scanning finds devices fastest at the cost of more battery use.
         adapter.ScanMode = ScanMode.LowLatency;
+        adapter.DeviceDiscovered -= AdapterOnDeviceDiscovered;
+        adapter.DeviceConnectionLost -= AapterOnDeviceDiscovered;
         adapter.DeviceDiscovered += AdapterOnDeviceDiscovered;
         adapter.DeviceConnectionLost += AapterOnDeviceDiscovered;
 
         return await MakeRequestAsync(async () =>
         {
-            await adapter.StartScanningForDevicesAsync();
+            await adapter.StartScanningForDevicesAsync(token);
         });
     }
 
@@ -102,12 +104,13 @@ public class DeviceManager : IDeviceManager
         var response = new Response<string>();
         string generalMessage = string.Empty;
 
-        if ((await MakeRequestAsync(async () =>
+        var connectResponse = await MakeRequestAsync(async () =>
             {
                 var connectParameters = new ConnectParameters();
                 await adapter.ConnectToDeviceAsync(device, connectParameters);
 
-            })).IsSuccess)
+            });
+        if (connectResponse.IsSuccess)
         {
             var serviceResponse = await MakeRequestAsync(async () =>
             {
@@ -140,6 +143,10 @@ public class DeviceManager : IDeviceManager
             {
                 generalMessage += serviceResponse.Message;
             }
+        }
+        else
+        {
+            generalMessage += connectResponse.Message;
         }
 
         response.Message = generalMessage;
@@ -229,6 +236,7 @@ public class DeviceManager : IDeviceManager
         }
         catch (Exception)
         {
+            _characteristic.ValueUpdated -= FormatDevice_ValueUpdated;
             return new Response<string>
             {
                 IsSuccess = false,
@@ -237,10 +245,16 @@ public class DeviceManager : IDeviceManager
             };
         }
 
-        return await MakeRequestAsync(async () =>
+        var response = await MakeRequestAsync(async () =>
         {
             await _characteristic.WriteAsync(Encoding.ASCII.GetBytes(DeviceConstants.Commands.Format));
         });
+        if (!response.IsSuccess)
+        {
+            _characteristic.ValueUpdated -= FormatDevice_ValueUpdated;
+        }
+
+        return response;
     }
 
     /// <summary>
@@ -304,7 +318,7 @@ public class DeviceManager : IDeviceManager
             };
         }
 
-        return new Response<string>();
+        return new Response<string> { IsSuccess = true };
     }
 
     private async Task GetFileDetailsAsync(string file)
@@ -326,7 +340,9 @@ public class DeviceManager : IDeviceManager
         {
             _measurmentsDetailsResult.IsSuccess = false;
             _measurmentsDetailsResult.Message = AppResources.SomethingWrong;
+            _restFilesCount = 0;
             _characteristic.ValueUpdated -= GetFileDataFromDevice_ValueUpdated;
+            FileDetailsFromDeviceRecieved?.Invoke(this, _measurmentsDetailsResult);
         }
     }
 
@@ -357,10 +373,16 @@ public class DeviceManager : IDeviceManager
             };
         }
 
-        return await MakeRequestAsync(async () =>
+        var response = await MakeRequestAsync(async () =>
         {
             await _characteristic.WriteAsync(Encoding.ASCII.GetBytes(DeviceConstants.Commands.GetLogAll + DeviceConstants.Commands.END_OF_LINE));
         });
+        if (!response.IsSuccess)
+        {
+            _characteristic.ValueUpdated -= GetLogsFromDevice_ValueUpdated;
+        }
+
+        return response;
     }
 
     /// <summary>
@@ -392,8 +414,8 @@ public class DeviceManager : IDeviceManager
 
     /// <summary>
     /// _restFilesCount is both the number of files received and the index of the next one to
-    /// request. It is reset to 0 once all files are in, so the next download starts from the
-    /// beginning.
+    /// request. It is reset to 0 once all files are in or the device refuses one, so the next
+    /// download starts from the beginning.
     /// </summary>
     private async void GetFileDataFromDevice_ValueUpdated(object? sender, CharacteristicUpdatedEventArgs e)
     {
@@ -426,6 +448,7 @@ public class DeviceManager : IDeviceManager
         }
         else if (_fileDetails.Contains(DeviceConstants.UnknownCMD))
         {
+            _restFilesCount = 0;
             _characteristic.ValueUpdated -= GetFileDataFromDevice_ValueUpdated;
             FileDetailsFromDeviceRecieved?.Invoke(this, new Response<List<string>>
             {
@@ -464,10 +487,16 @@ public class DeviceManager : IDeviceManager
             };
         }
 
-        return await MakeRequestAsync(async () =>
+        var response = await MakeRequestAsync(async () =>
         {
             await _characteristic.WriteAsync(Encoding.ASCII.GetBytes(DeviceConstants.Commands.GetMemList));
         });
+        if (!response.IsSuccess)
+        {
+            _characteristic.ValueUpdated -= GetDataFromDevice_ValueUpdated;
+        }
+
+        return response;
     }
 
     /// <summary>
@@ -517,6 +546,7 @@ public class DeviceManager : IDeviceManager
             return;
 
         _tempCounter = 0;
+        _currentItem = null;
 
         var foldersFirst = items!.Where(i => i.IsFolder).OrderBy(i => i.CreatedAt).ToList();
         var filesSecond = items!.Where(i => !i.IsFolder).OrderBy(i => i.CreatedAt).ToList();
@@ -531,8 +561,7 @@ public class DeviceManager : IDeviceManager
             IsSuccess = true
         };
 
-        // A failure to start notifications is ignored here. The first write below still runs and
-        // reports its own result.
+        // A failure to start notifications ends the send as failed, since no reply could arrive.
         try
         {
             _characteristic.ValueUpdated += SendDataToDevice_ValueUpdated;
@@ -540,7 +569,11 @@ public class DeviceManager : IDeviceManager
         }
         catch (Exception)
         {
-
+            _sendingResult.IsSuccess = false;
+            _sendingResult.Message = AppResources.SomethingWrongWithSending;
+            _characteristic.ValueUpdated -= SendDataToDevice_ValueUpdated;
+            DataToDeviceSent?.Invoke(this, _sendingResult);
+            return;
         }
 
         if (_tempItems is not null && _tempItems.Any())
@@ -574,6 +607,11 @@ public class DeviceManager : IDeviceManager
             {
                 _sendingResult.IsSuccess = true;
             }
+        }
+        else
+        {
+            _characteristic.ValueUpdated -= SendDataToDevice_ValueUpdated;
+            DataToDeviceSent?.Invoke(this, _sendingResult);
         }
     }
 
@@ -754,6 +792,11 @@ public class DeviceManager : IDeviceManager
                     _currentItem = _tempItems[0];
                     await SendItemToServer(_tempItems[0]);
                 }
+                else
+                {
+                    _characteristic.ValueUpdated -= SendDataToDevice_ValueUpdated;
+                    DataToDeviceSent?.Invoke(this, _sendingResult);
+                }
             }
         }
         else if (data.Contains("Unknown"))
@@ -781,7 +824,7 @@ public class DeviceManager : IDeviceManager
         if (_characteristic is null)
             return;
 
-        if (tempItem.Contains(DeviceConstants.FileIdentificatorSymbol))
+        if (tempItem.EndsWith(DeviceConstants.FileIdentificatorSymbol))
         {
             var sendingResult = await SendFileToDeviceAsync(tempItem);
 

@@ -104,7 +104,8 @@ public class PdfCreator : IPDFCreator
                     // The resource name has to match the embedded logo exactly. If it doesn't
                     // match, the stream is null and ReadFully fails, and the whole report is
                     // rejected.
-                    byte[] resourceBytes = ReadFully(typeof(PdfCreator).GetTypeInfo().Assembly.GetManifestResourceStream(resourceName));
+                    using Stream resourceStream = typeof(PdfCreator).GetTypeInfo().Assembly.GetManifestResourceStream(resourceName);
+                    byte[] resourceBytes = ReadFully(resourceStream);
                     using (Stream ms = new MemoryStream(resourceBytes, 0, resourceBytes.Length, true, true))
                     {
                         var image = iTextSharp.text.Image.GetInstance(ms);
@@ -190,8 +191,8 @@ public class PdfCreator : IPDFCreator
                         userInfo.SpacingAfter = 10f;
                         userInfo.SpacingBefore = 10f;
                         // The user and customer tables share one two-column row. If only one of
-                        // them is present, the row is incomplete, and iTextSharp leaves out
-                        // incomplete rows when it renders.
+                        // them is present, the row is completed before the table is added, since
+                        // iTextSharp leaves out incomplete rows when it renders.
                         mainTable2.AddCell(userInfo);
                     }
 
@@ -235,6 +236,7 @@ public class PdfCreator : IPDFCreator
                     }
 
                     // Add table to pdf document
+                    mainTable2.CompleteRow();
                     document.Add(mainTable2);
 
                     // Test data table

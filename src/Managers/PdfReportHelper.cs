@@ -16,7 +16,7 @@ namespace MasterLink.Managers
         public static void AddFooterToDocument(byte[] bytes, MemoryStream output, string appVersion)
         {
             /*pdf creator*/
-            PdfDocument pdf = new PdfDocument();
+            using PdfDocument pdf = new PdfDocument();
             /*load the byte as pdf*/
             pdf.LoadFromBytes(bytes);
 

@@ -209,6 +209,10 @@ public class StorageManager : IStorageManager
                     }
                     else
                     {
+                        // The details file for an existing node is found as for a new one.
+                        var detailsNode = new RootNodeListItem { Path = nodeItemIsExist.Item2.Path, FileDetails = string.Empty };
+                        FillingFileDetailsToNode(detailsNode, detailsFiles);
+                        fileDetails = detailsNode.FileDetails;
                         var filePath = fileDetails.Split(new string[] { "\r\n" }, StringSplitOptions.None)
                             ?.FirstOrDefault(x => x.StartsWith("Filename :"))
                             ?.Split(':')
@@ -270,7 +274,7 @@ public class StorageManager : IStorageManager
                 if (!string.IsNullOrWhiteSpace(fileName))
                 {
                     var splitedFileName = fileName.Split(new string[] { ": " }, StringSplitOptions.None);
-                    if (!string.IsNullOrEmpty(splitedFileName[1]))
+                    if (splitedFileName.Length > 1 && !string.IsNullOrEmpty(splitedFileName[1]))
                     {
                         if (splitedFileName[1].Contains("_"))
                         {

@@ -52,6 +52,10 @@ internal sealed class Adapter : IAdapter
 
             await Task.Delay(400, cancellationToken);
         }
+        catch (OperationCanceledException) when (cancellationToken.IsCancellationRequested)
+        {
+            // A cancelled scan just ends early.
+        }
         finally
         {
             IsScanning = false;

@@ -9,7 +9,7 @@ using Spire.Pdf.Graphics;
 
 namespace Spire.Pdf
 {
-    public class PdfDocument
+    public class PdfDocument : IDisposable
     {
         private PdfReader _reader;
 
@@ -40,6 +40,8 @@ namespace Spire.Pdf
 
             stamper.Close();
         }
+
+        public void Dispose() => _reader?.Close();
     }
 
     public class PdfPageBase

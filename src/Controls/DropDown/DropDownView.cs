@@ -131,6 +131,14 @@ public class DropDownView : ContentView
                 _menuFlyout.Clear();
                 _spinnerModels.Clear();
                 break;
+            // Removed, replaced or moved items: both lists are filled again from the collection.
+            case NotifyCollectionChangedAction.Remove:
+            case NotifyCollectionChangedAction.Replace:
+            case NotifyCollectionChangedAction.Move:
+                _menuFlyout.Clear();
+                _spinnerModels.Clear();
+                AddNewItems(ItemsSource);
+                break;
         }
     }
 

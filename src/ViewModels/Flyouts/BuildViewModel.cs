@@ -190,7 +190,7 @@ public partial class BuildViewModel : BaseViewModel
 
 		// The stored Path carries the file identifier suffix, while Name stays the bare trimmed
 		// input.
-		var fileName = file + DeviceConstants.FileIdentificatorSymbol;
+		var fileName = file.Trim() + DeviceConstants.FileIdentificatorSymbol;
 
 		var newNodeItem = new RootNodeListItem()
 		{
@@ -478,6 +478,7 @@ public partial class BuildViewModel : BaseViewModel
 
 				if (!formatResponce.IsSuccess)
 				{
+					_isSendMode = false;
 					await ShowMessageAsync(formatResponce.Message);
 					HideLoading();
 				}
@@ -630,11 +631,13 @@ public partial class BuildViewModel : BaseViewModel
 	}
 
 	/// <summary>
-	/// The view is reset to a single root before storage is cleared. Storage is left empty until
-	/// TapItem seeds it again.
+	/// The view is reset to a single root before storage is cleared, with no action button and no
+	/// loaded file to share. Storage is left empty until TapItem seeds it again.
 	/// </summary>
 	private void ClearAllNode()
 	{
+		IsActionButtonVisible = IsFloatingMenuVisible = false;
+		_fileFullPath = null;
 		_rootNodeItemsListTemp = new ObservableCollection<RootNodeListItem>()
 		{
 			new RootNodeListItem()

@@ -55,8 +55,9 @@ namespace MasterLink.ViewModels.Flyouts
             _alertDialogService = alertDialogService;
             _resourceManager = resourceManager;
 
-            // Scan cancels this source to stop a running scan, and the source is replaced after
-            // each successful scan, so _token must always come from the current _tokenSource.
+            // Scan and PairDevice cancel this source to stop a running scan, and the source is
+            // replaced after each successful scan and each cancel in PairDevice, so _token must
+            // always come from the current _tokenSource.
             _tokenSource = new CancellationTokenSource();
             _token = _tokenSource.Token;
 
@@ -160,10 +161,14 @@ namespace MasterLink.ViewModels.Flyouts
         [RelayCommand]
         private async Task Scan()
         {
-            // Both lists are cleared first, so results from an earlier scan cannot appear again or
-            // be picked up by auto pairing.
-            Devices = new ObservableCollection<EMDevice>();
-            _localDevices = new ObservableCollection<EMDevice>();
+            // Both lists are cleared when a scan starts, so results from an earlier scan cannot
+            // appear again or be picked up by auto pairing. A tap that stops the scan keeps what it
+            // found.
+            if (!IsScanActivated)
+            {
+                Devices = new ObservableCollection<EMDevice>();
+                _localDevices = new ObservableCollection<EMDevice>();
+            }
 
             var needRequestLocationPermissions = settingsService.NeedRequestLocationPermissions;
 
@@ -239,6 +244,7 @@ namespace MasterLink.ViewModels.Flyouts
                     DataState = DataState.Empty;
                     await ShowMessageAsync(scanResponse.Message);
                     IsScanActivated = false;
+                    HideLoading();
                 }
             });
         }
@@ -300,6 +306,8 @@ namespace MasterLink.ViewModels.Flyouts
             // Any running scan is stopped first, then a short wait follows before the connect
             // call.
             _tokenSource.Cancel();
+            _tokenSource = new CancellationTokenSource();
+            _token = _tokenSource.Token;
             await Task.Delay(500);
             var connectResponse = await _deviceManager.ConnectToDeviceAsync(device.Device);
             DataState = DataState.Idle;

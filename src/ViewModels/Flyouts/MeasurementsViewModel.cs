@@ -251,8 +251,8 @@ public partial class MeasurementsViewModel : BaseViewModel
     [RelayCommand]
     private async Task Select()
     {
-        // Each call toggles selection mode and the folder checkboxes together, so calling it twice
-        // restores the previous state. File items never get a checkbox.
+        // Each call toggles selection mode, and the folder checkboxes follow it, so calling it
+        // twice restores the previous state. File items never get a checkbox.
         _isSelectedMode = !_isSelectedMode;
 
         var listOfMemNodes = RootNodeItemsList.ToList();
@@ -260,7 +260,7 @@ public partial class MeasurementsViewModel : BaseViewModel
         {
             if (item.IsFolder)
             {
-                item.IsSelectionVisible = !item.IsSelectionVisible;
+                item.IsSelectionVisible = _isSelectedMode;
             }
         }
 
@@ -430,6 +430,7 @@ public partial class MeasurementsViewModel : BaseViewModel
 
     private void ClearAllNode()
     {
+        _fileFullPath = null;
         _rootNodeItemsListTemp = new()
         {
             new RootNodeListItem
@@ -524,7 +525,7 @@ public partial class MeasurementsViewModel : BaseViewModel
 
         foreach (var path in _listOfPathes)
         {
-            var filteredByPath = nodes.Where(i => i.Path.StartsWith(path)).ToList();
+            var filteredByPath = nodes.Where(i => i.Path == path || i.Path.StartsWith(path + DeviceConstants.SeparatorSymbol)).ToList();
 
             resultList.AddRange(filteredByPath);
         }
@@ -555,7 +556,7 @@ public partial class MeasurementsViewModel : BaseViewModel
             }
             
             var nodeAsJson = _storageManager.ConvertNodeListToNodeAsJson(Comment);
-            if (File.Exists(Path.Combine(folderPath, AppResources.Meashurements)))
+            if (File.Exists(Path.Combine(folderPath, AppResources.NodeItemsAsJson)))
             {
                 var isNeedOverwrite = await _alertDialogService.ShowOkCancelPopup(AppResources.Notification,
                     AppResources.FileExistOverwrite,
@@ -608,7 +609,7 @@ public partial class MeasurementsViewModel : BaseViewModel
                 AppResources.Ok) == PopupTwiceButtons.RightButton)
         {
             // The tree is cleared before the request. The loading indicator then stays up until
-            // the device events finish or report a failure.
+            // the request or the device events finish or report a failure.
             Device.BeginInvokeOnMainThread(async () =>
 
             {
@@ -622,6 +623,7 @@ public partial class MeasurementsViewModel : BaseViewModel
                 if (!result.IsSuccess)
                 {
                     await ShowMessageAsync(result.Message);
+                    HideLoading();
                 }
             });
         }
@@ -670,6 +672,8 @@ public partial class MeasurementsViewModel : BaseViewModel
                     // With no files to fetch, the tree is built from the listing alone, with an
                     // empty data list.
                     _storageManager.CreateTreeFromFile(response.Result, settingsService.RootId, new());
+                    TapItem(_rootNodeItemsListTemp[0]);
+                    HideLoading();
                 }
             }
             else
@@ -706,6 +710,7 @@ public partial class MeasurementsViewModel : BaseViewModel
             else
             {
                 await ShowMessageAsync(AppResources.SomethingWrong);
+                HideLoading();
             }
         });
     }
