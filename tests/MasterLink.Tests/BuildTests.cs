@@ -63,10 +63,17 @@ public class BuildTests
             Directory.EnumerateFileSystemEntries(memory, "*", SearchOption.AllDirectories).Select(e => Path.GetRelativePath(memory, e)).Order());
         Assert.True(File.Exists(Path.Combine(memory, "Plant", "valve_")));
 
+        // Sent again without a format, every item is answered as existing, and the send ends.
+        var storage = app.Host.Services.GetRequiredService<IStorageManager>();
+        var manager = app.Host.Services.GetRequiredService<IDeviceManager>();
+        var sent = new TaskCompletionSource<bool>();
+        manager.DataToDeviceSent += (_, response) => sent.TrySetResult(response.IsSuccess);
+        await app.Ui(() => manager.SendDataToDeviceAsync(storage.GetAllNodeItems().Where(n => n.Path != "/").ToList()));
+        Assert.True(await sent.Task.WaitAsync(TimeSpan.FromSeconds(15)));
+
         var clearing = app.Ui(() => build.ClearNodeCommand.ExecuteAsync(null));
         await app.Answer("RightButton");
         await clearing;
-        var storage = app.Host.Services.GetRequiredService<IStorageManager>();
         Assert.Empty(storage.GetAllNodeItems());
         var getting = app.Ui(() => build.GetDataCommand.ExecuteAsync(null));
         await app.Answer("RightButton");
@@ -78,10 +85,19 @@ public class BuildTests
 
         await app.Ui(() => build.ShareFileCommand.ExecuteAsync(null));
         Assert.Contains("/Plant/valve_\r\n", File.ReadAllText(Path.Combine(app.DataFolder, "Shared", AppResources.NodeItems)));
+
+        // A send whose format fails with the radio off leaves a later format a format only.
+        Environment.SetEnvironmentVariable("MASTERLINK_DEVICE", null);
+        sending = app.Ui(() => build.SendDataCommand.ExecuteAsync(null));
+        await app.Answer("RightButton");
+        await sending;
+        await TestApp.WaitFor(() => build.ToastMessage == AppResources.BluetoothIsOff && !build.IsLoading);
+        Environment.SetEnvironmentVariable("MASTERLINK_DEVICE", device);
         var formatting = app.Ui(() => build.ClearDataCommand.ExecuteAsync(null));
         await app.Answer("RightButton");
         await formatting;
         await TestApp.WaitFor(() => build.ToastMessage == AppResources.DeviceFormatSuccessfully && !build.IsLoading);
+        await Task.Delay(1500);
         Assert.Empty(Directory.EnumerateFileSystemEntries(memory));
     }
 
@@ -116,6 +132,17 @@ public class BuildTests
 
         await app.Ui(() => build.ShareFileCommand.ExecuteAsync(null));
         Assert.Equal(File.ReadAllText(tree), File.ReadAllText(Path.Combine(app.DataFolder, "Shared", "tree.txt")));
+
+        // Cleared, the tree is no longer the opened file: the page is at its root, and a new tree
+        // is shared as itself.
+        var clearing = app.Ui(() => build.ClearNodeCommand.ExecuteAsync(null));
+        await app.Answer("RightButton");
+        await clearing;
+        Assert.False(build.IsActionButtonVisible);
+        await Tap(app, Row(build, AppResources.Root));
+        await Add(app, () => app.Ui(() => build.AddFolderCommand.ExecuteAsync(null)), "Yard");
+        await app.Ui(() => build.ShareFileCommand.ExecuteAsync(null));
+        Assert.Equal("/Yard\r\n--End-- \r\n", File.ReadAllText(Path.Combine(app.DataFolder, "Shared", AppResources.NodeItems)));
 
         var blank = Path.Combine(folder, "blank.txt");
         File.WriteAllText(blank, " ");

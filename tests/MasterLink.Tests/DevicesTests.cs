@@ -38,12 +38,18 @@ public class DevicesTests
     }
 
     [Fact]
-    public async Task A_scan_lists_the_instrument_pairing_reads_it_and_the_next_start_pairs_again()
+    public async Task A_stopped_scan_lists_the_instrument_pairing_reads_it_and_the_next_start_pairs_again()
     {
         var app = TestApp.Start(device: TestApp.Instrument());
         var devices = (DevicesViewModel)app.Detail.BindingContext;
 
-        var instrument = await Scan(app, devices);
+        // A second tap stops the scan and keeps what it found.
+        await Task.Delay(1100);
+        await app.Ui(() => devices.ScanCommand.ExecuteAsync(null));
+        await Task.Delay(300);
+        await app.Ui(() => devices.ScanCommand.ExecuteAsync(null));
+        await TestApp.WaitFor(() => devices.Devices?.Count == 1 && devices.DataState == DataState.Idle);
+        var instrument = devices.Devices[0];
         await app.Ui(() => devices.PairDeviceCommand.ExecuteAsync(instrument));
 
         Assert.True(instrument.IsConnected);
@@ -52,9 +58,16 @@ public class DevicesTests
         var customers = await app.Choose<CustomersViewModel>(typeof(CustomersPage));
         Assert.Equal(instrument.Name, customers.DeviceName);
 
-        var again = TestApp.Start(app.DataFolder, Environment.GetEnvironmentVariable("MASTERLINK_DEVICE"));
+        var device = Environment.GetEnvironmentVariable("MASTERLINK_DEVICE");
+        var again = TestApp.Start(app.DataFolder, device);
         await TestApp.WaitFor(() => again.Host.Services.GetRequiredService<IDeviceManager>().IsDeviceConnected());
         await TestApp.WaitFor(() => ((DevicesViewModel)again.Detail.BindingContext).DeviceName == instrument.Name);
+
+        // The radio goes off before the pairing at start: its scan fails and the page is free.
+        var radioOff = TestApp.Start(app.DataFolder, device);
+        Environment.SetEnvironmentVariable("MASTERLINK_DEVICE", null);
+        var offDevices = (DevicesViewModel)radioOff.Detail.BindingContext;
+        await TestApp.WaitFor(() => offDevices.ToastMessage == AppResources.BluetoothIsOff && !offDevices.IsLoading);
     }
 
     [Fact]
@@ -85,5 +98,10 @@ public class DevicesTests
         await TestApp.WaitFor(() => devices.Devices.Count == 0);
         Assert.Equal(AppResources.NoDevicePaired, devices.DeviceName);
         Assert.Equal(DataState.Empty, devices.DataState);
+
+        // Switched on again, the instrument is found by the next scan and paired again.
+        Directory.CreateDirectory(folder);
+        await app.Ui(() => devices.ScanCommand.ExecuteAsync(null));
+        await TestApp.WaitFor(() => devices.DeviceName == devices.Devices?.SingleOrDefault()?.Name);
     }
 }

@@ -23,13 +23,24 @@ public class MeasurementsTests
     private static string PageText(string pdf, int page) =>
         Encoding.Latin1.GetString(new iTextSharp.text.pdf.PdfReader(pdf).GetPageContent(page));
 
-    private static async Task<MeasurementsViewModel> GetData(TestApp app)
+    /// <summary>
+    /// Gets the tree from the instrument on the page given, or on the page chosen anew; no message
+    /// shown on the way is empty.
+    /// </summary>
+    private static async Task<MeasurementsViewModel> GetData(TestApp app, MeasurementsViewModel measurements = null,
+        string message = null)
     {
-        var measurements = await app.Choose<MeasurementsViewModel>(typeof(MeasurementsPage));
+        measurements ??= await app.Choose<MeasurementsViewModel>(typeof(MeasurementsPage));
+        message ??= AppResources.DataReceivedSuccessfully;
+        await TestApp.WaitFor(() => !measurements.IsToastMessageShowed);
+        measurements.ToastMessage = null;
+        var shown = new List<string>();
+        measurements.PropertyChanged += (_, _) => { if (measurements.IsToastMessageShowed) shown.Add(measurements.ToastMessage); };
         var getting = app.Ui(() => measurements.GetDataCommand.ExecuteAsync(null));
         await app.Answer("RightButton");
         await getting;
-        await TestApp.WaitFor(() => measurements.ToastMessage == AppResources.DataReceivedSuccessfully && !measurements.IsLoading);
+        await TestApp.WaitFor(() => measurements.ToastMessage == message && !measurements.IsLoading);
+        Assert.DoesNotContain(shown, string.IsNullOrEmpty);
         return measurements;
     }
 
@@ -90,7 +101,8 @@ public class MeasurementsTests
         var export = app.Saved(AppResources.NodeItemsAsJson);
         Assert.Contains("Result : 12 l/min", File.ReadAllText(export));
 
-        app = TestApp.Start(pick: export);
+        app = TestApp.Start(device: TestApp.Instrument(("/Yard/gate_", "Filename : /Yard/gate_\r\nResult : shut\r\n")), pick: export);
+        await DevicesTests.Pair(app);
         measurements = await app.Choose<MeasurementsViewModel>(typeof(MeasurementsPage));
         var opening = app.Ui(() => measurements.OpenFileCommand.ExecuteAsync(null));
         await app.Answer("RightButton");
@@ -101,15 +113,32 @@ public class MeasurementsTests
         var nodes = app.Host.Services.GetRequiredService<IStorageManager>().GetAllNodeItems();
         Assert.Equal(new[] { "/", "/Plant", "/Plant/pump_", "/Plant/valve_" }, nodes.Select(n => n.Path).Order());
         Assert.Contains("Result : 0.5 mbar", nodes.Single(n => n.Path == "/Plant/valve_").FileDetails);
+
+        // Read again with new details, the stored file takes them.
+        var storage = app.Host.Services.GetRequiredService<IStorageManager>();
+        storage.CreateTreeFromFile("/Plant\r\n/Plant/valve_\r\n", app.Host.Services.GetRequiredService<ISettingsService>().RootId,
+            new() { "Filename : /Plant/valve_\r\nFunction : Seal\r\n" });
+        Assert.Equal("Seal", storage.GetItemByPath("/Plant/valve_").FunctionName);
+
+        // The tree got from the instrument afterwards is shared as itself, not as the opened file.
+        await GetData(app, measurements);
+        await app.Ui(() => measurements.ShareFileCommand.ExecuteAsync(null));
+        var shared = File.ReadAllText(app.Saved(AppResources.NodeItemsAsJson));
+        Assert.Contains("/Yard/gate_", shared);
+        Assert.DoesNotContain("/Plant", shared);
     }
 
     [Fact]
     public async Task The_report_takes_the_selected_folders_and_refuses_an_empty_choice()
     {
-        var app = TestApp.Start(device: TestApp.Instrument(Memory[0], ("/Yard/gate_", "Filename : /Yard/gate_\r\nResult : shut\r\n")));
+        var app = TestApp.Start(device: TestApp.Instrument(Memory[0], ("/Plant2/gate_", "Filename : /Plant2/gate_\r\nResult : shut\r\n"),
+            ("/Plant2/fan_", "Filename :\r\nResult : off\r\n")));
         var measurements = await app.Choose<MeasurementsViewModel>(typeof(MeasurementsPage));
         await app.Ui(() => measurements.SavePDFCommand.ExecuteAsync(null));
         Assert.Equal(AppResources.NoAnyDataPDF, measurements.ToastMessage);
+        app.Host.Services.GetRequiredService<IStorageManager>().AddUser(new User { ContactPerson = "Tina Tester" });
+        var users = await app.Choose<UsersViewModel>(typeof(UsersPage));
+        await app.Ui(() => users.SelectUserCommand.ExecuteAsync(users.Users[0]));
 
         await app.Choose<DevicesViewModel>(typeof(DevicesPage));
         await DevicesTests.Pair(app);
@@ -123,6 +152,7 @@ public class MeasurementsTests
         await app.Ui(() => measurements.SavePDFCommand.ExecuteAsync(null));
         var report = PageText(app.Saved(AppResources.PdfDocument), 1);
         Assert.Contains("0.5 mbar", report);
+        Assert.Contains("Tina Tester", report);
         Assert.DoesNotContain("shut", report);
 
         var plant = measurements.RootNodeItemsList.Single(i => i.Name == "Plant");
@@ -130,5 +160,36 @@ public class MeasurementsTests
         await app.Type("Hall");
         await renaming;
         Assert.Equal("Hall", app.Host.Services.GetRequiredService<IStorageManager>().GetItemByPath("/Plant").Name);
+    }
+
+    [Fact]
+    public async Task A_download_the_instrument_breaks_off_ends_and_the_next_one_works()
+    {
+        var device = TestApp.Instrument(Memory);
+        var app = TestApp.Start(device: device);
+        await DevicesTests.Pair(app);
+        Action onList = null;
+        app.Host.Services.GetRequiredService<IDeviceManager>().DataFromDeviceRecieved += (_, _) => onList?.Invoke();
+        var measurements = await app.Choose<MeasurementsViewModel>(typeof(MeasurementsPage));
+
+        // The radio goes off before the tree is asked for, then before its files are.
+        Environment.SetEnvironmentVariable("MASTERLINK_DEVICE", null);
+        await GetData(app, measurements, AppResources.BluetoothIsOff);
+        Environment.SetEnvironmentVariable("MASTERLINK_DEVICE", device);
+        onList = () => Environment.SetEnvironmentVariable("MASTERLINK_DEVICE", null);
+        await GetData(app, measurements, AppResources.SomethingWrong);
+        Environment.SetEnvironmentVariable("MASTERLINK_DEVICE", device);
+
+        // The second file goes from the instrument while the first is read.
+        onList = () => File.Delete(Path.Combine(device, "memory", "Plant", "valve_"));
+        await GetData(app, measurements, AppResources.SomethingWrong);
+        onList = null;
+        await GetData(app, measurements);
+        Assert.Equal(new[] { "/", "/Plant", "/Plant/pump_" },
+            app.Host.Services.GetRequiredService<IStorageManager>().GetAllNodeItems().Select(n => n.Path).Order());
+
+        File.Delete(Path.Combine(device, "memory", "Plant", "pump_"));
+        await GetData(app, measurements, AppResources.NodeHasNotAnyFiles);
+        Assert.Equal(new[] { AppResources.TwoDots, "Plant" }, measurements.RootNodeItemsList.Select(i => i.Name));
     }
 }
