@@ -49,7 +49,7 @@ public class DeviceManager : IDeviceManager
     private List<string> _tempItems;
     private List<string> _tempRestFolders;
     private string _currentPath;
-    private string _pathLenght;
+    private string _commandLength;
     private List<string> _filesDetails;
     private string _logDetails;
     private string _serialNumber;
@@ -77,9 +77,9 @@ public class DeviceManager : IDeviceManager
         // LowLatency scanning finds devices fastest at the cost of more battery use.
         adapter.ScanMode = ScanMode.LowLatency;
         adapter.DeviceDiscovered -= AdapterOnDeviceDiscovered;
-        adapter.DeviceConnectionLost -= AapterOnDeviceDiscovered;
+        adapter.DeviceConnectionLost -= AdapterOnDeviceConnectionLost;
         adapter.DeviceDiscovered += AdapterOnDeviceDiscovered;
-        adapter.DeviceConnectionLost += AapterOnDeviceDiscovered;
+        adapter.DeviceConnectionLost += AdapterOnDeviceConnectionLost;
 
         return await MakeRequestAsync(async () =>
         {
@@ -87,7 +87,7 @@ public class DeviceManager : IDeviceManager
         });
     }
 
-    private void AapterOnDeviceDiscovered(object? sender, DeviceErrorEventArgs e)
+    private void AdapterOnDeviceConnectionLost(object? sender, DeviceErrorEventArgs e)
     {
         DeviceDisconnected?.Invoke(this, e);
     }
@@ -203,13 +203,13 @@ public class DeviceManager : IDeviceManager
         {
             var characteristicResponse = await MakeRequestAsync(async () =>
             {
-                return await deviceInformationServiceResponse.Result.GetCharacteristicAsync(DeviceConstants.SerialnNumberDeviceInformationCharacteristic);
+                return await deviceInformationServiceResponse.Result.GetCharacteristicAsync(DeviceConstants.SerialNumberDeviceInformationCharacteristic);
             });
 
             if (characteristicResponse.IsSuccess && characteristicResponse.Result != null)
             {
-                var firmwareBytes = await characteristicResponse.Result.ReadAsync();
-                _serialNumber = Encoding.Default.GetString(firmwareBytes.data);
+                var serialNumberBytes = await characteristicResponse.Result.ReadAsync();
+                _serialNumber = Encoding.Default.GetString(serialNumberBytes.data);
             }
         }
     }
@@ -329,7 +329,7 @@ public class DeviceManager : IDeviceManager
         // The leading separator is trimmed before the path is put into the command.
         var path = DeviceConstants.Commands.GetMemFile(file.TrimStart(Convert.ToChar(DeviceConstants.SeparatorSymbol)));
 
-        _pathLenght = path.Replace(DeviceConstants.Commands.END_OF_LINE, "").Length.ToString();
+        _commandLength = path.Replace(DeviceConstants.Commands.END_OF_LINE, "").Length.ToString();
 
         var response = await MakeRequestAsync(async () =>
         {
@@ -624,16 +624,16 @@ public class DeviceManager : IDeviceManager
     /// </summary>
     private List<string> ModifyCollectionToSend(List<RootNodeListItem> items)
     {
-        List<string> mark = new List<string>();
+        List<string> orderedPaths = new List<string>();
 
         for (int i = 1; i < items.Count + 1; i++)
         {
-            List<string> path = items.Where(n => n.Level == i).Select(n => n.Path).ToList();
-            path.Reverse();
-            mark.AddRange(path);
+            List<string> levelPaths = items.Where(n => n.Level == i).Select(n => n.Path).ToList();
+            levelPaths.Reverse();
+            orderedPaths.AddRange(levelPaths);
         }
 
-        return mark;
+        return orderedPaths;
     }
 
     #region Send files
@@ -641,10 +641,10 @@ public class DeviceManager : IDeviceManager
     private async Task<bool> SendFirstFolderToDeviceAsync(string item)
     {
         // MakeMemDir receives the firmware Version, so it must be read at connect time before any
-        // sending. _pathLenght holds the reply that GlobalSendItemsToDeviceAsync expects back.
+        // sending. _commandLength holds the reply that GlobalSendItemsToDeviceAsync expects back.
         var path = DeviceConstants.Commands.MakeMemDir(item, Version);
 
-        _pathLenght = path.Replace(DeviceConstants.Commands.END_OF_LINE, "").Length.ToString();
+        _commandLength = path.Replace(DeviceConstants.Commands.END_OF_LINE, "").Length.ToString();
 
         return (await MakeRequestAsync(async () =>
         {
@@ -656,7 +656,7 @@ public class DeviceManager : IDeviceManager
     {
         var path = DeviceConstants.Commands.MakeMemFile(item, Version);
 
-        _pathLenght = path.Replace(DeviceConstants.Commands.END_OF_LINE, "").Length.ToString();
+        _commandLength = path.Replace(DeviceConstants.Commands.END_OF_LINE, "").Length.ToString();
 
         return (await MakeRequestAsync(async () =>
         {
@@ -668,7 +668,7 @@ public class DeviceManager : IDeviceManager
     {
         var path = DeviceConstants.Commands.MakeMemDir(item, Version);
 
-        _pathLenght = path.Replace(DeviceConstants.Commands.END_OF_LINE, "").Length.ToString();
+        _commandLength = path.Replace(DeviceConstants.Commands.END_OF_LINE, "").Length.ToString();
 
         return (await MakeRequestAsync(async () =>
         {
@@ -680,7 +680,7 @@ public class DeviceManager : IDeviceManager
     {
         var path = DeviceConstants.Commands.MakeMemFile(item, Version);
 
-        _pathLenght = path.Replace(DeviceConstants.Commands.END_OF_LINE, "").Length.ToString();
+        _commandLength = path.Replace(DeviceConstants.Commands.END_OF_LINE, "").Length.ToString();
 
         return (await MakeRequestAsync(async () =>
         {
@@ -746,13 +746,13 @@ public class DeviceManager : IDeviceManager
     /// <summary>
     /// Drives the send protocol one item at a time. The device replies to each make-dir or
     /// make-file command with the length of the command it received, not counting END_OF_LINE. A
-    /// reply equal to _pathLenght confirms the item, and the next item goes out only after that.
+    /// reply equal to _commandLength confirms the item, and the next item goes out only after that.
     /// For example, if "MKDIR /a" plus END_OF_LINE is written, the expected reply is "8".
     /// </summary>
     private async Task GlobalSendItemsToDeviceAsync(string data)
     {
         _isCollected = false;
-        if (data == _pathLenght)
+        if (data == _commandLength)
         {
             // The first item was already removed with RemoveAt(0) in SendDataToDeviceAsync, so on
             // the first confirmation (_tempCounter == 0) nothing is removed again. Every later
@@ -771,7 +771,7 @@ public class DeviceManager : IDeviceManager
             {
                 _tempCounter++;
                 _currentItem = _tempItems[0];
-                await SendItemToServer(_tempItems[0]);
+                await SendItemToDeviceAsync(_tempItems[0]);
             }
         }
         else if (data == DeviceConstants.EXISTResponseMessage)
@@ -790,7 +790,7 @@ public class DeviceManager : IDeviceManager
                 if (_tempItems.Count != 0)
                 {
                     _currentItem = _tempItems[0];
-                    await SendItemToServer(_tempItems[0]);
+                    await SendItemToDeviceAsync(_tempItems[0]);
                 }
                 else
                 {
@@ -809,7 +809,7 @@ public class DeviceManager : IDeviceManager
 
 
         }
-        else if (data != _pathLenght)
+        else if (data != _commandLength)
         {
             _sendingAnswer = string.Empty;
             _sendingResult.IsSuccess = false;
@@ -819,7 +819,7 @@ public class DeviceManager : IDeviceManager
         }
     }
 
-    private async Task SendItemToServer(string tempItem)
+    private async Task SendItemToDeviceAsync(string tempItem)
     {
         if (_characteristic is null)
             return;

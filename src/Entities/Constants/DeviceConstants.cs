@@ -15,7 +15,7 @@ namespace MasterLink.Entities.Constants
         /// </summary>
         public static Guid DeviceInformationService = new Guid("0000180a-0000-1000-8000-00805f9b34fb");
         public static Guid DeviceInformationCharacteristic = new Guid("00002a29-0000-1000-8000-00805f9b34fb");
-        public static Guid SerialnNumberDeviceInformationCharacteristic = new Guid("00002a25-0000-1000-8000-00805f9b34fb");
+        public static Guid SerialNumberDeviceInformationCharacteristic = new Guid("00002a25-0000-1000-8000-00805f9b34fb");
         public static Guid FirmwareDeviceInformationCharacteristic = new Guid("00002a26-0000-1000-8000-00805f9b34fb");
         /// <summary>
         /// Firmware at or above this version expects a length suffix on MAKEMEM commands.
