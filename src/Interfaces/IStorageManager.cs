@@ -14,7 +14,7 @@ namespace MasterLink.Interfaces
         /// </summary>
         /// <param name="fileAsString">JSON</param>
         /// <param name="roodId">New root id of root node</param>
-        void CreateTreeFromFile(string fileAsString, string roodId, List<string> detailsFiles);
+        void CreateTreeFromFile(string fileAsString, string rootId, List<string> detailsFiles);
 
         /// <summary>
         /// Deleting all NodeItems in Realm database

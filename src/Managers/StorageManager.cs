@@ -34,9 +34,9 @@ public class StorageManager : IStorageManager
         // earlier versions open with no data changes.
         RealmConfiguration config = new RealmConfiguration()
         {
-            SchemaVersion = (ulong)6, MigrationCallback = (migration, oldSchemaVersion) =>
+            SchemaVersion = 6, MigrationCallback = (migration, oldSchemaVersion) =>
             {
-                if (oldSchemaVersion > (ulong)6)
+                if (oldSchemaVersion > 6)
                 {
                     throw new Exception($"SchemaVersion of {oldSchemaVersion} is unknown");
                 }
@@ -74,7 +74,7 @@ public class StorageManager : IStorageManager
     /// with the separator shown as "/", the entry "/A/B" adds "/A" under the root and then "/A/B"
     /// under "/A".
     /// </summary>
-    public void CreateTreeFromFile(string fileAsString, string roodId, List<string> detailsFiles)
+    public void CreateTreeFromFile(string fileAsString, string rootId, List<string> detailsFiles)
     {
         // Replace removes every occurrence of the sequence, not only the trailing one.
         if (fileAsString.EndsWith(DeviceConstants.SeparatorSymbol + DeviceConstants.DefaultFilePath +
@@ -92,7 +92,7 @@ public class StorageManager : IStorageManager
 
         // The root is looked up by the given id and is created only once, with the separator as
         // its path.
-        var rootIsExist = _realmDB.All<RootNodeListItem>().Any(i => i.Id == roodId);
+        var rootIsExist = _realmDB.All<RootNodeListItem>().Any(i => i.Id == rootId);
 
         var rootItem = new RootNodeListItem();
 
@@ -101,14 +101,14 @@ public class StorageManager : IStorageManager
             rootItem = new RootNodeListItem()
             {
                 Path = DeviceConstants.SeparatorSymbol, 
-                Name = AppResources.Root, IsFolder = true, Id = roodId, ParentId = RootParentId, CreatedAt = DateTime.Now
+                Name = AppResources.Root, IsFolder = true, Id = rootId, ParentId = RootParentId, CreatedAt = DateTime.Now
             };
             _realmDB.Write(() => _realmDB.Add(rootItem));
         }
         else
         {
             rootItem = _realmDB.All<RootNodeListItem>()
-                .FirstOrDefault(m => m.Id == roodId);
+                .FirstOrDefault(m => m.Id == rootId);
         }
 
         var splitedCommandString = fileAsString.Split(new string[] { DeviceConstants.Commands.END_OF_LINE }, StringSplitOptions.None);
@@ -269,7 +269,7 @@ public class StorageManager : IStorageManager
 
                 // Several "Filename :" lines are joined with "\n", and only the value after the
                 // first ": " is compared.
-                var fileName = string.Join('\n'.ToString(), detailsFileLinesTrim.Where(x => x.StartsWith("Filename :")));
+                var fileName = string.Join("\n", detailsFileLinesTrim.Where(x => x.StartsWith("Filename :")));
 
                 if (!string.IsNullOrWhiteSpace(fileName))
                 {
@@ -342,7 +342,6 @@ public class StorageManager : IStorageManager
     /// </summary>
     public List<RootNodeListItem> GetItemsByParentParentId(string parentId)
     {
-        var elements = _realmDB.All<RootNodeListItem>();
         var item = _realmDB.Find<RootNodeListItem>(parentId);
 
         return _realmDB.All<RootNodeListItem>().Where(t => t.ParentId == item.ParentId).ToList();
@@ -370,7 +369,7 @@ public class StorageManager : IStorageManager
     {
         var allNodes = GetAllNodeItems();
         string result = string.Empty;
-        allNodes.RemoveAll(item => item.ParentId == "1");
+        allNodes.RemoveAll(item => item.ParentId == RootParentId);
 
         foreach (var nodeItem in allNodes)
         {
@@ -386,7 +385,7 @@ public class StorageManager : IStorageManager
         // Sorting by CreatedAt puts ancestors before their descendants, because the parser adds
         // ancestors first.
         var allNodes = GetAllNodeItems().OrderBy(i => i.CreatedAt).ToList();
-        allNodes.RemoveAll(item => item.ParentId == "1");
+        allNodes.RemoveAll(item => item.ParentId == RootParentId);
 
         ExportNodeInfo exportNodeInfo = new ExportNodeInfo()
         {
@@ -413,7 +412,7 @@ public class StorageManager : IStorageManager
         .FirstOrDefault(user => user.UserId == userId);
 
     public Customer GetCustomerById(string customerId) => _realmDB.All<Customer>().ToList()
-        .FirstOrDefault(user => user.CustomerId == customerId);
+        .FirstOrDefault(customer => customer.CustomerId == customerId);
     
     public List<Customer> GetCustomers() => _realmDB.All<Customer>().ToList();
     
