@@ -52,24 +52,24 @@ public partial class InputPopup : ContentView
     {
         // BindingContext must be an InputPopupModel, or this cast throws when the button is
         // clicked.
-        var thisBindingContext = (InputPopupModel)BindingContext;
+        var popupModel = (InputPopupModel)BindingContext;
 
-        thisBindingContext.IsValidated = InputView.IsValidated;
+        popupModel.IsValidated = InputView.IsValidated;
 
-        if( thisBindingContext.IsValidated )
+        if( popupModel.IsValidated )
         {
             // Existing names arrive as one comma-separated string. This must not be null, or Split
             // throws. The regex on the entry forbids commas, so a typed name can never contain the
             // separator.
-            var vm = _checkedNames.Split( ',' );
+            var existingNames = _checkedNames.Split( ',' );
 
-            if( InputPopup.IsStringUnique( Input.Text, vm.ToList() ) )
+            if( InputPopup.IsStringUnique( Input.Text, existingNames.ToList() ) )
             {
-                ( (InputPopupModel)BindingContext ).IsValidated = true;
+                popupModel.IsValidated = true;
             }
             else
             {
-                ( (InputPopupModel)BindingContext ).IsValidated = false;
+                popupModel.IsValidated = false;
                 ValidText.Text = _failedValidationSameText;
                 ValidText.IsVisible = true;
             }

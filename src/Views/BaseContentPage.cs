@@ -56,7 +56,7 @@ public class BaseContentPage : ContentPage
     {
         var selector = (ItemTemplateSelector)Resources["ItemTemplateSelector"];
         selector.RootTemplate = CreateRootNodeTemplate();
-        selector.DotsTemplate = createNodeItemTemplate();
+        selector.DotsTemplate = CreateDotsNodeTemplate();
         selector.FolderTemplate = folderTemplate;
         selector.FileTemplate = fileTemplate;
     }
@@ -83,20 +83,20 @@ public class BaseContentPage : ContentPage
             var contentViewCell = new NodeItem();
             contentViewCell.StyleId = "ContentViewCell";
             
-            ((BindableObject)contentViewCell).SetValue(NodeItem.ImageProperty, ImageSource.FromFile("folder_root.png"));
+            contentViewCell.SetValue(NodeItem.ImageProperty, ImageSource.FromFile("folder_root.png"));
             // Every created cell sends its taps to the same page handler.
-            contentViewCell.TapPressed += new EventHandler<RootNodeListItem>(ContentViewCell_OnTapPressed);
+            contentViewCell.TapPressed += ContentViewCell_OnTapPressed;
             
-            ((BindableObject)contentViewCell).SetBinding(NodeItem.TextProperty, new Binding("Name"));
+            contentViewCell.SetBinding(NodeItem.TextProperty, new Binding("Name"));
             
             return contentViewCell;
         });
     }
 
     /// <summary>
-    /// Шаблон элемента узла
+    /// Builds the row template for the ".." row, which opens the level above.
     /// </summary>
-    protected DataTemplate createNodeItemTemplate()
+    protected DataTemplate CreateDotsNodeTemplate()
     {
         // The factory runs once per displayed entry, so each entry gets its own NodeItem and
         // TapPressed subscription.

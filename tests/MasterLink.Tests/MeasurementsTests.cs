@@ -70,7 +70,7 @@ public class MeasurementsTests
             return view.GetVisualTreeDescendants().OfType<NodeItem>().Single();
         });
         Assert.True(row.IsFileNode);
-        Assert.Contains("Result : 0.5 mbar", row.FindByName<Label>("DetailsStackLayout").Text);
+        Assert.Contains("Result : 0.5 mbar", row.FindByName<Label>("DetailsLabel").Text);
 
         var page = app.Detail;
         await app.Ui(() =>

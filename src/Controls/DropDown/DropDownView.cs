@@ -84,7 +84,6 @@ public class DropDownView : ContentView
 
     private void OnItemTappedPartial()
     {
-        var t = _menuFlyout.Handler;
     }
 
     private void InitDropDownPartial()

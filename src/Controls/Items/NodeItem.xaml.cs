@@ -59,7 +59,7 @@ public partial class NodeItem : ContentView
         {
             if (newvalue != null)
             {
-                control.DetailsStackLayout.Text = newvalue.ToString();
+                control.DetailsLabel.Text = newvalue.ToString();
             }
         }
         
@@ -136,7 +136,7 @@ public partial class NodeItem : ContentView
     {
         // Visibility is set from the old flag before flipping it, so both always end in the same
         // state; the label starts hidden, matching the initial false.
-        DetailsStackLayout.IsVisible = !_isDetailsExpanded;
+        DetailsLabel.IsVisible = !_isDetailsExpanded;
         _isDetailsExpanded = !_isDetailsExpanded;
         // Arrow up means expanded, down means collapsed, matching the XAML default of down.
         DetailsImage.Source = _isDetailsExpanded
