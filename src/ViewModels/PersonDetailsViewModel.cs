@@ -73,9 +73,7 @@ public partial class PersonDetailsViewModel : BaseViewModel
         // default.
         if (parameters.ContainsKey(NavigationParameterKeys.PersonEnum))
         {
-            var person = parameters.GetValue<PersonEnum>(NavigationParameterKeys.PersonEnum);
-
-            Person = person;
+            Person = parameters.GetValue<PersonEnum>(NavigationParameterKeys.PersonEnum);
         }
 
         if (parameters.ContainsKey(NavigationParameterKeys.Person))
@@ -88,8 +86,7 @@ public partial class PersonDetailsViewModel : BaseViewModel
             // value, and Edit passes both on.
             if (personParam.Item1 != null)
             {
-                var customer = personParam.Item1;
-                _customer = customer;
+                _customer = personParam.Item1;
 
                 CustomerNumber = personParam.Item1.CustomerNumber;
                 Company = personParam.Item1.Company;

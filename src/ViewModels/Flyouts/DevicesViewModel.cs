@@ -212,12 +212,12 @@ namespace MasterLink.ViewModels.Flyouts
                     DataState = Devices.HasAny() ? DataState.Idle : DataState.Empty;
                     if (settingsService.IsDeviceRemembered)
                     {
-                        var remenberedDeviceId = settingsService.DeviceID;
+                        var rememberedDeviceId = settingsService.DeviceID;
                         if (Devices.HasAny())
                         {
                             // Stored ids are Guid strings. A device is picked only when its Guid
                             // matches exactly.
-                            var device = Devices.Where(x => x.Device.Id == new Guid(remenberedDeviceId)).FirstOrDefault();
+                            var device = Devices.Where(x => x.Device.Id == new Guid(rememberedDeviceId)).FirstOrDefault();
                             if (device != null)
                             {
                                 ShowLoading(string.Format(AppResources.PreviousDeviceFound, device.Device.Name));
@@ -254,12 +254,12 @@ namespace MasterLink.ViewModels.Flyouts
             settingsService.DeviceName = null;
             DeviceName = settingsService.DeviceName;
 
-            // The entry is found by the stored DeviceID; if none matches, d is null and Remove
-            // leaves the list unchanged. A page that never scanned has no list yet, and every
-            // devices page hears of the lost connection, so that is no reason to stop.
-            var d = Devices?.FirstOrDefault(i => i.Id == settingsService.DeviceID);
+            // The entry is found by the stored DeviceID; if none matches, disconnectedDevice is null
+            // and Remove leaves the list unchanged. A page that never scanned has no list yet, and
+            // every devices page hears of the lost connection, so that is no reason to stop.
+            var disconnectedDevice = Devices?.FirstOrDefault(i => i.Id == settingsService.DeviceID);
 
-            Devices?.Remove(d);
+            Devices?.Remove(disconnectedDevice);
 
             DataState = Devices.HasAny() ? DataState.Idle : DataState.Empty;
         }

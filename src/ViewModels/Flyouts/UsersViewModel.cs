@@ -52,7 +52,7 @@ namespace MasterLink.ViewModels.Flyouts
             base.ViewAppeared();
         }
 
-        [RelayCommandAttribute]
+        [RelayCommand]
         private async Task SelectUser(User user)
         {
             // The choice is stored in settings, and UserName mirrors it for display.
@@ -62,7 +62,7 @@ namespace MasterLink.ViewModels.Flyouts
             await ShowMessageAsync(string.Format(AppResources.UserSelected, user.ContactPerson));
         }
 
-        [RelayCommandAttribute]
+        [RelayCommand]
         private async Task OpenUserDetails(User user)
         {
             var parameters = new NavigationParameters();
@@ -73,7 +73,7 @@ namespace MasterLink.ViewModels.Flyouts
 			await navigationService.Push<PersonDetailsPage>(parameters);
         }
 
-		[RelayCommandAttribute]
+		[RelayCommand]
 		private async Task RemoveUser(User user)
 		{
 			if (user != null)
@@ -111,7 +111,7 @@ namespace MasterLink.ViewModels.Flyouts
 			DataState = Users.HasAny() ? DataState.Loaded : DataState.NoData;
 		}
 
-		[RelayCommandAttribute]
+		[RelayCommand]
         private async Task AddUser()
         {
             var parameters = new NavigationParameters();
