@@ -91,13 +91,13 @@ public class PdfCreator : IPDFCreator
 
                     // Title and Logo Table
 
-                    iTextSharp.text.pdf.PdfPCell Cell0 = new iTextSharp.text.pdf.PdfPCell(new iTextSharp.text.Phrase(PDFResources.Title, helveticaBigBold));
-                    Cell0.BackgroundColor = IText.BaseColor.White;
-                    Cell0.Colspan = 3;
-                    Cell0.HorizontalAlignment = 0;
-                    Cell0.UseVariableBorders = true;
-                    Cell0.BorderColor = IText.BaseColor.White;
-                    mainTable.AddCell(Cell0);
+                    iTextSharp.text.pdf.PdfPCell titleCell = new iTextSharp.text.pdf.PdfPCell(new iTextSharp.text.Phrase(PDFResources.Title, helveticaBigBold));
+                    titleCell.BackgroundColor = IText.BaseColor.White;
+                    titleCell.Colspan = 3;
+                    titleCell.HorizontalAlignment = 0;
+                    titleCell.UseVariableBorders = true;
+                    titleCell.BorderColor = IText.BaseColor.White;
+                    mainTable.AddCell(titleCell);
 
                     // Create resource byte array
                     string resourceName = "MasterLink.Resources.Images.logo.png";
@@ -114,13 +114,13 @@ public class PdfCreator : IPDFCreator
                         // aspect ratio, so a large image can't push the title row out of shape.
                         image.ScaleToFit(200f, 180f);
                         image.Alignment = IText.Image.ALIGN_CENTER;
-                        iTextSharp.text.pdf.PdfPCell Cel1 = new iTextSharp.text.pdf.PdfPCell(image);
-                        Cel1.BackgroundColor = IText.BaseColor.White;
-                        Cel1.Colspan = 2;
-                        Cel1.UseVariableBorders = true;
-                        Cel1.BorderColor = IText.BaseColor.White;
-                        Cel1.HorizontalAlignment = 2;
-                        mainTable.AddCell(Cel1);
+                        iTextSharp.text.pdf.PdfPCell logoCell = new iTextSharp.text.pdf.PdfPCell(image);
+                        logoCell.BackgroundColor = IText.BaseColor.White;
+                        logoCell.Colspan = 2;
+                        logoCell.UseVariableBorders = true;
+                        logoCell.BorderColor = IText.BaseColor.White;
+                        logoCell.HorizontalAlignment = 2;
+                        mainTable.AddCell(logoCell);
                     }
 
                     // Add table to pdf document
@@ -148,9 +148,9 @@ public class PdfCreator : IPDFCreator
 
                     // Main Table: User, Customer and Additional Info
 
-                    iTextSharp.text.pdf.PdfPTable mainTable2 = new iTextSharp.text.pdf.PdfPTable(2);
-                    mainTable2.WidthPercentage = 100;
-                    mainTable2.DefaultCell.Border = 0;
+                    iTextSharp.text.pdf.PdfPTable userCustomerTable = new iTextSharp.text.pdf.PdfPTable(2);
+                    userCustomerTable.WidthPercentage = 100;
+                    userCustomerTable.DefaultCell.Border = 0;
 
                     // User info
 
@@ -193,51 +193,51 @@ public class PdfCreator : IPDFCreator
                         // The user and customer tables share one two-column row. If only one of
                         // them is present, the row is completed before the table is added, since
                         // iTextSharp leaves out incomplete rows when it renders.
-                        mainTable2.AddCell(userInfo);
+                        userCustomerTable.AddCell(userInfo);
                     }
 
                     // Customer Info
 
                     if (customer != null)
                     {
-                        iTextSharp.text.pdf.PdfPTable projectInfo = new iTextSharp.text.pdf.PdfPTable(3);
-                        projectInfo.WidthPercentage = 70;
+                        iTextSharp.text.pdf.PdfPTable customerInfo = new iTextSharp.text.pdf.PdfPTable(3);
+                        customerInfo.WidthPercentage = 70;
 
                         iTextSharp.text.pdf.PdfPCell headerCel = new iTextSharp.text.pdf.PdfPCell(new iTextSharp.text.Phrase(PDFResources.CustomerClient, helveticaWhite));
                         headerCel.BackgroundColor = blackColor;
                         headerCel.Colspan = 3;
                         headerCel.HorizontalAlignment = 1;
-                        projectInfo.AddCell(headerCel);
+                        customerInfo.AddCell(headerCel);
 
-                        projectInfo.AddCell(new iTextSharp.text.Phrase(PDFResources.CompanyName, helvetica));
-                        projectInfo.AddCell(new iTextSharp.text.pdf.PdfPCell(new iTextSharp.text.Phrase(customer.Company, helvetica)) { Colspan = 2 });
+                        customerInfo.AddCell(new iTextSharp.text.Phrase(PDFResources.CompanyName, helvetica));
+                        customerInfo.AddCell(new iTextSharp.text.pdf.PdfPCell(new iTextSharp.text.Phrase(customer.Company, helvetica)) { Colspan = 2 });
 
-                        projectInfo.AddCell(new iTextSharp.text.Phrase(PDFResources.ContactPerson, helvetica));
-                        projectInfo.AddCell(new iTextSharp.text.pdf.PdfPCell(new iTextSharp.text.Phrase(customer.ContactPerson, helvetica)) { Colspan = 2 });
+                        customerInfo.AddCell(new iTextSharp.text.Phrase(PDFResources.ContactPerson, helvetica));
+                        customerInfo.AddCell(new iTextSharp.text.pdf.PdfPCell(new iTextSharp.text.Phrase(customer.ContactPerson, helvetica)) { Colspan = 2 });
 
-                        projectInfo.AddCell(new iTextSharp.text.Phrase(PDFResources.Address, helvetica));
-                        projectInfo.AddCell(new iTextSharp.text.pdf.PdfPCell(new iTextSharp.text.Phrase(customer.Address, helvetica)) { Colspan = 2 });
+                        customerInfo.AddCell(new iTextSharp.text.Phrase(PDFResources.Address, helvetica));
+                        customerInfo.AddCell(new iTextSharp.text.pdf.PdfPCell(new iTextSharp.text.Phrase(customer.Address, helvetica)) { Colspan = 2 });
 
-                        projectInfo.AddCell(new iTextSharp.text.Phrase(PDFResources.ZipcodePlace, helvetica));
-                        projectInfo.AddCell(new iTextSharp.text.Phrase(customer.ZipCode, helvetica));
-                        projectInfo.AddCell(new iTextSharp.text.Phrase(customer.Place, helvetica));
+                        customerInfo.AddCell(new iTextSharp.text.Phrase(PDFResources.ZipcodePlace, helvetica));
+                        customerInfo.AddCell(new iTextSharp.text.Phrase(customer.ZipCode, helvetica));
+                        customerInfo.AddCell(new iTextSharp.text.Phrase(customer.Place, helvetica));
 
-                        projectInfo.AddCell(new iTextSharp.text.Phrase(PDFResources.Phone, helvetica));
-                        projectInfo.AddCell(new iTextSharp.text.pdf.PdfPCell(new iTextSharp.text.Phrase(customer.Phone, helvetica)) { Colspan = 2 });
+                        customerInfo.AddCell(new iTextSharp.text.Phrase(PDFResources.Phone, helvetica));
+                        customerInfo.AddCell(new iTextSharp.text.pdf.PdfPCell(new iTextSharp.text.Phrase(customer.Phone, helvetica)) { Colspan = 2 });
 
-                        projectInfo.AddCell(new iTextSharp.text.Phrase(PDFResources.Email, helvetica));
-                        projectInfo.AddCell(new iTextSharp.text.pdf.PdfPCell(new iTextSharp.text.Phrase(customer.Email, helvetica)) { Colspan = 2 });
+                        customerInfo.AddCell(new iTextSharp.text.Phrase(PDFResources.Email, helvetica));
+                        customerInfo.AddCell(new iTextSharp.text.pdf.PdfPCell(new iTextSharp.text.Phrase(customer.Email, helvetica)) { Colspan = 2 });
 
                         // Add to table to main table
 
-                        projectInfo.SpacingAfter = 10f;
-                        projectInfo.SpacingBefore = 10f;
-                        mainTable2.AddCell(projectInfo);
+                        customerInfo.SpacingAfter = 10f;
+                        customerInfo.SpacingBefore = 10f;
+                        userCustomerTable.AddCell(customerInfo);
                     }
 
                     // Add table to pdf document
-                    mainTable2.CompleteRow();
-                    document.Add(mainTable2);
+                    userCustomerTable.CompleteRow();
+                    document.Add(userCustomerTable);
 
                     // Test data table
 
@@ -289,11 +289,11 @@ public class PdfCreator : IPDFCreator
 
                         // Folders are skipped, so only files get a row. If every node is a folder,
                         // only the header rows are drawn.
-                        IEnumerable<RootNodeListItem> NodeList = from i in nodes
+                        IEnumerable<RootNodeListItem> fileNodes = from i in nodes
                                                                  where i.IsFolder == false
                                                                  select i;
 
-                        foreach (var node in NodeList)
+                        foreach (var node in fileNodes)
                         {
                             var fileName = node.Name;
                             var path = node.Path;

@@ -34,9 +34,9 @@ namespace MasterLink.Managers
             {
                 #region draw horizontal line
 
-                PdfPen pen1 = new PdfPen(PdfBrushes.Gray, 0.5f);
+                PdfPen pen = new PdfPen(PdfBrushes.Gray, 0.5f);
                 //start x, start y, end x, end y
-                pdf.Pages[i].Canvas.DrawLine(pen1,
+                pdf.Pages[i].Canvas.DrawLine(pen,
                     initialLeft,
                     top,
                     size.Width - initialLeft,
@@ -59,35 +59,35 @@ namespace MasterLink.Managers
                 string footerText = string.Format(PDFResources.FooterDescription, string.IsNullOrEmpty(appVersion) ? PDFResources.NA : appVersion);
 
                 /*composite field: it's have text with multi field*/
-                PdfCompositeField compositeField = new PdfCompositeField(font, PdfBrushes.Black, footerText);
+                PdfCompositeField versionField = new PdfCompositeField(font, PdfBrushes.Black, footerText);
 
-                compositeField.StringFormat = new Spire.Pdf.Graphics.PdfStringFormat(PdfTextAlignment.Left, PdfVerticalAlignment.Top);
+                versionField.StringFormat = new Spire.Pdf.Graphics.PdfStringFormat(PdfTextAlignment.Left, PdfVerticalAlignment.Top);
 
                 /*add bounds to field*/
-                var leftTextSize = font.MeasureString(compositeField.Text);
+                var leftTextSize = font.MeasureString(versionField.Text);
                 // Spire measures from the top-left corner, so top + 2 puts the text just under the
                 // line, 32 points above the bottom edge.
-                compositeField.Bounds = new RectangleF(initialLeft, top + 2, leftTextSize.Width + 50, leftTextSize.Height + 50);
+                versionField.Bounds = new RectangleF(initialLeft, top + 2, leftTextSize.Width + 50, leftTextSize.Height + 50);
 
 
                 /*draw the text*/
-                compositeField.Draw(pdf.Pages[i].Canvas);
+                versionField.Draw(pdf.Pages[i].Canvas);
 
                 #endregion
 
                 #region footer right text
 
                 /*composite field: it's have text with multi field*/
-                PdfCompositeField compositeField1 = new PdfCompositeField(font, PdfBrushes.Black, PDFResources.FooterPageOf, new PdfAutomaticField[] { number, count });
-                compositeField1.StringFormat = new Spire.Pdf.Graphics.PdfStringFormat(PdfTextAlignment.Right, PdfVerticalAlignment.Top);
+                PdfCompositeField pageNumberField = new PdfCompositeField(font, PdfBrushes.Black, PDFResources.FooterPageOf, new PdfAutomaticField[] { number, count });
+                pageNumberField.StringFormat = new Spire.Pdf.Graphics.PdfStringFormat(PdfTextAlignment.Right, PdfVerticalAlignment.Top);
                 /*text size measure*/
-                var rightTextSize = font.MeasureString(compositeField1.Text);
+                var rightTextSize = font.MeasureString(pageNumberField.Text);
 
                 /*set bound*/
-                compositeField1.Bounds = new RectangleF(size.Width - 60 - initialLeft, top + 2, rightTextSize.Width, rightTextSize.Height);
+                pageNumberField.Bounds = new RectangleF(size.Width - 60 - initialLeft, top + 2, rightTextSize.Width, rightTextSize.Height);
 
                 /*draw the text*/
-                compositeField1.Draw(pdf.Pages[i].Canvas);
+                pageNumberField.Draw(pdf.Pages[i].Canvas);
 
                 #endregion
             }
