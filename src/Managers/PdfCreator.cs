@@ -129,8 +129,8 @@ public class PdfCreator : IPDFCreator
 
                     // Add a line
 
-                    IText.Chunk linebreak = new IText.Chunk(new IText.pdf.draw.LineSeparator(3f, 100f, blackColor, IText.Element.ALIGN_LEFT, 0f));
-                    document.Add(linebreak);
+                    IText.Chunk thickLine = new IText.Chunk(new IText.pdf.draw.LineSeparator(3f, 100f, blackColor, IText.Element.ALIGN_LEFT, 0f));
+                    document.Add(thickLine);
 
                     // Add heading
 
@@ -143,8 +143,8 @@ public class PdfCreator : IPDFCreator
 
                     // Add line
 
-                    IText.Chunk linebreak2 = new IText.Chunk(new IText.pdf.draw.LineSeparator(1f, 100f, blackColor, IText.Element.ALIGN_LEFT, 0f));
-                    document.Add(linebreak2);
+                    IText.Chunk thinLine = new IText.Chunk(new IText.pdf.draw.LineSeparator(1f, 100f, blackColor, IText.Element.ALIGN_LEFT, 0f));
+                    document.Add(thinLine);
 
                     // Main Table: User, Customer and Additional Info
 
